@@ -44,10 +44,12 @@ namespace SyroVio.Tests
             {
                 connection.Open();
                 SqliteCommand command = connection.CreateCommand();
-                command.CommandText = "UPDATE TemperatureControls SET DateTime = @time WHERE @hoursBack > 0";
-                command.Parameters.AddWithValue("@time", DateTime.UtcNow.AddHours(-hoursBack).ToString("s", CultureInfo.InvariantCulture));
-                command.Parameters.AddWithValue("@hoursBack", hoursBack);
-                command.ExecuteNonQuery();
+                if (hoursBack > 0)
+                {
+                    command.CommandText = "UPDATE TemperatureControls SET DateTime = @time";
+                    command.Parameters.AddWithValue("@time", DateTime.UtcNow.AddHours(-hoursBack).ToString("s", CultureInfo.InvariantCulture));
+                    command.ExecuteNonQuery();
+                }
                 command.CommandText = "SELECT ActionPerformed FROM TemperatureControls ORDER BY Id DESC LIMIT 1";
                 return (ControlAction)Convert.ToInt32(command.ExecuteScalar());
             }
