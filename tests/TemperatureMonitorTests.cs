@@ -35,8 +35,8 @@ namespace SyroVio.Tests
         }
 
         /// <summary>
-        /// Returns the action of the newest stored row, after moving every row's time back by the
-        /// given hours.
+        /// Returns the action of the newest stored row, after setting every row's time to the given
+        /// hours ago.
         /// </summary>
         private static ControlAction LastAction(Cm17aPort port, int hoursBack = 0)
         {
