@@ -28,11 +28,14 @@ namespace SyroVio.Tests
 
         /// <summary>
         /// Runs a program of the output folder and returns what it printed; it must exit with 0.
+        /// Without admin rights, it runs with no override of file permissions and a read-only event
+        /// log store, where no event source can be created.
         /// </summary>
-        public string Run(string program, string arguments, string celsius = null)
+        public string Run(string program, string arguments, string celsius = null, bool withoutAdminRights = false)
         {
             string outputFolder = AppDomain.CurrentDomain.BaseDirectory;
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(outputFolder, program)}\" {arguments}")
+            string monoArguments = $"\"{Path.Combine(outputFolder, program)}\" {arguments}";
+            var start = new ProcessStartInfo(withoutAdminRights ? "setpriv" : "mono", withoutAdminRights ? "--bounding-set -dac_override mono " + monoArguments : monoArguments)
             {
                 WorkingDirectory = Folder,
                 UseShellExecute = false,
@@ -42,6 +45,12 @@ namespace SyroVio.Tests
             start.EnvironmentVariables["CM17A_LOG"] = Path.Combine(Folder, "cm17a.log");
             start.EnvironmentVariables.Remove("TEMPER_CELSIUS");
             if (celsius != null) start.EnvironmentVariables["TEMPER_CELSIUS"] = celsius;
+            if (withoutAdminRights)
+            {
+                DirectoryInfo store = Directory.CreateDirectory(Path.Combine(Folder, "eventlog"));
+                store.Attributes = FileAttributes.ReadOnly;
+                start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + store.FullName;
+            }
             using (Process process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd();

@@ -56,6 +56,16 @@ namespace SyroVio.Tests
         }
 
         [Fact]
+        public void FirstRunWithoutRightsToCreateTheEventSourceStillStoresTheReading()
+        {
+            using (var port = new Cm17aPort())
+            {
+                port.Run("TemperatureMonitor.exe", "", "27.5", withoutAdminRights: true);
+                Assert.Equal(ControlAction.TurnOn, LastAction(port));
+            }
+        }
+
+        [Fact]
         public void X10ACControlKeepsTheDeadBandAndTheShortCycleThreshold()
         {
             // Ideal 24, drift 2 and 15 minutes, from App.config.

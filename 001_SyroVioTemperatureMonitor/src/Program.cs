@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Security;
 
 namespace SyroVio.TemperatureMonitor
 {
@@ -10,9 +11,13 @@ namespace SyroVio.TemperatureMonitor
         [STAThread]
         static void Main(string[] args)
         {
-            // Creating a source needs admin rights, so a first run without them throws here,
-            // outside the try, and nothing gets logged.
-            if (!EventLog.SourceExists("SyroVio-TempMon")) EventLog.CreateEventSource("SyroVio-TempMon", "Application");
+            // Creating a source needs admin rights; a first run without them still reads the
+            // temperature, but nothing is logged until the source exists.
+            try
+            {
+                if (!EventLog.SourceExists("SyroVio-TempMon")) EventLog.CreateEventSource("SyroVio-TempMon", "Application");
+            }
+            catch (Exception ex) when (ex is SecurityException || ex is UnauthorizedAccessException) { }
 
             try
             {
@@ -30,7 +35,11 @@ namespace SyroVio.TemperatureMonitor
                         (current, le) => current + (Environment.NewLine + le));
                 }
 
-                EventLog.WriteEntry("SyroVio-TempMon", message, EventLogEntryType.Error);
+                try
+                {
+                    EventLog.WriteEntry("SyroVio-TempMon", message, EventLogEntryType.Error);
+                }
+                catch (Exception logEx) when (logEx is SecurityException || logEx is UnauthorizedAccessException) { }
                 // A nonzero exit code lets a scheduler see that the run failed.
                 Environment.ExitCode = -1;
             }

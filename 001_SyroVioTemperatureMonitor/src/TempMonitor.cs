@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Security;
 
 namespace SyroVio.TemperatureMonitor
 {
@@ -44,7 +45,13 @@ namespace SyroVio.TemperatureMonitor
                 }
             }
 
-            EventLog.WriteEntry("SyroVio-TempMon", $"Loaded {this.plugins.Count} plugins.");
+            // Without the event source (no admin rights to create it) the entry is dropped, and the
+            // reading still runs.
+            try
+            {
+                EventLog.WriteEntry("SyroVio-TempMon", $"Loaded {this.plugins.Count} plugins.");
+            }
+            catch (Exception ex) when (ex is SecurityException || ex is UnauthorizedAccessException) { }
         }
         #endregion
 

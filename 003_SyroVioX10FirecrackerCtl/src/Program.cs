@@ -27,16 +27,15 @@ namespace SyroVio.X10.FirecrackerCtl
         static X10Command ParseArgs(string[] args)
         {
             int deviceCode = 1;
-            // Requires exactly four arguments and a one-character house code; the ranges printed
-            // in the help are not checked here.
-            bool validArgs = (args.Length == 4 && args[1].Length == 1);
+            // Requires exactly four arguments and a one-character house code from A to P, either case.
+            bool validArgs = (args.Length == 4 && args[1].Length == 1 && char.ToUpper(args[1][0]) >= 'A' && char.ToUpper(args[1][0]) <= 'P');
             Firecracker.Commands command = Firecracker.Commands.Off;
 
             if (validArgs)
             {
-                // Port and device code must both be integers; a failed parse also sets its value
-                // to 0, which is harmless only because validArgs then discards it.
-                validArgs = (int.TryParse(args[2], out deviceCode) && int.TryParse(args[0], out comPort));
+                // Port and device code must be integers, the device code 1 to 16; a failed parse
+                // also sets its value to 0, which is harmless only because validArgs discards it.
+                validArgs = (int.TryParse(args[2], out deviceCode) && deviceCode >= 1 && deviceCode <= 16 && int.TryParse(args[0], out comPort));
 
                 try
                 {
