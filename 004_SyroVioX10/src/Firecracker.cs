@@ -50,10 +50,10 @@ namespace SyroVio.X10
         /// </summary>
         private readonly string[] mBinaryHouseCode = new[]
         { 
-            "0110","0111",UpperDevSignal,"0101",
+            "0110","0111","0100","0101",
             "1000","1001","1010","1011",
             "1110","1111","1100","1101",
-            LowerDevSignal,"0001","0010","0011"
+            "0000","0001","0010","0011"
         };
         bool disposed;
 
@@ -200,15 +200,15 @@ namespace SyroVio.X10
 
         private string GetBinaryHouseCode(char houseCode)
         {
-            houseCode = Convert.ToChar(houseCode.ToString().ToLower());
-            return mBinaryHouseCode[houseCode - Convert.ToInt32('a')];
+            houseCode = char.ToLower(houseCode);
+            return mBinaryHouseCode[houseCode - 'a'];
         }
 
         private string GetBinaryCommandCode(int deviceCode, BinaryCommandCodes codeIndex)
         {
             
             // deviceCode must be 1 to 16, otherwise the array index throws.
-            return mBinaryCommandCode[deviceCode-1, Convert.ToInt32(codeIndex)];
+            return mBinaryCommandCode[deviceCode-1, (int)codeIndex];
         }
 
         protected virtual void Dispose(bool disposing)
