@@ -18,10 +18,10 @@ namespace SyroVio.X10
                 case 0x70:
                     House = HouseCodes.B;
                     break;
-                case 64:
+                case 0x40:
                     House = HouseCodes.C;
                     break;
-                case 80:
+                case 0x50:
                     House = HouseCodes.D;
                     break;
                 case 0x90:
@@ -33,13 +33,13 @@ namespace SyroVio.X10
                 case 0xb0:
                     House = HouseCodes.H;
                     break;
-                case 128:
+                case 0x80:
                     House = HouseCodes.E;
                     break;
                 case 0x7f:
                     Command = CommandCodes.SystemInit;
                     break;
-                case 240:
+                case 0xf0:
                     House = HouseCodes.J;
                     break;
                 case 0xe0:
@@ -94,7 +94,7 @@ namespace SyroVio.X10
                     Device = DeviceCodes.One;
                     Command = CommandCodes.ChannelDown;
                     return;
-                case 40:
+                case 0x28:
                     Device = DeviceCodes.Three;
                     Command = CommandCodes.ChannelDown;
                     return;
@@ -119,7 +119,7 @@ namespace SyroVio.X10
                     Device = DeviceCodes.Seven;
                     Command = CommandCodes.ChannelDown;
                     return;
-                case 120:
+                case 0x78:
                     Device = DeviceCodes.Eight;
                     Command = CommandCodes.ChannelDown;
                     return;
@@ -128,7 +128,7 @@ namespace SyroVio.X10
                     Device = DeviceCodes.Five;
                     Command = CommandCodes.ChannelUp;
                     return;
-                case 80:
+                case 0x50:
                     Device = DeviceCodes.Six;
                     Command = CommandCodes.ChannelUp;
                     return;               
@@ -140,7 +140,7 @@ namespace SyroVio.X10
                     Device = DeviceCodes.Eight;
                     Command = CommandCodes.ChannelUp;
                     return;
-                case 8:
+                case 0x08:
                     Device = DeviceCodes.Three;
                     Command = CommandCodes.ChannelUp;
                     return;
