@@ -1,6 +1,5 @@
 using System;
 using System.IO.Ports;
-using SyroVio.X10.FirecrackerCtl;
 
 namespace SyroVio.X10.FirecrackerCtl
 {
@@ -63,11 +62,11 @@ namespace SyroVio.X10.FirecrackerCtl
             }
             else
             {
-                X10Command command2 = new X10Command();
-                command2.HouseCode = args[1][0];
-                command2.DeviceCode = deviceCode;
-                command2.Command = command;
-                return command2;
+                X10Command x10Command = new X10Command();
+                x10Command.HouseCode = args[1][0];
+                x10Command.DeviceCode = deviceCode;
+                x10Command.Command = command;
+                return x10Command;
             }
         }
     }
