@@ -66,7 +66,7 @@ namespace SyroVio.TemperatureMonitor.Plugins.X10AC {
 				// in UTC.
 				DateTime currentdt = DateTime.UtcNow;
 				// The most recent temperature control action record
-				var currentTempControl = (from TemperatureControl tempentry in entDB.TemperatureControls
+				var currentTempControl = (from tempentry in entDB.TemperatureControls
 										  where tempentry.ActionPerformed != (int)ControlAction.NoAction
 										  orderby tempentry.DateTime descending
 										  select tempentry).FirstOrDefault();
